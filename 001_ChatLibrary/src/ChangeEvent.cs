@@ -1,0 +1,5 @@
+namespace ChatLibrary
+{
+	public delegate void ChangeEventHandler(
+		object sender, ChangeEventArgs e);
+}

@@ -1,0 +1,5 @@
+namespace ChatLibrary.Core
+{
+	public delegate void ConnectionEventHandler(
+		object sender, ConnectionEventArgs e);
+}

@@ -1,0 +1,5 @@
+namespace ChatLibrary
+{
+	public delegate void MessageEventHandler(
+		object sender, MessageEventArgs e);
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Net;
+using System.Windows.Forms;
+
+using ChatLibrary;
+
+namespace MaChat
+{
+    public class NoteWrite : Form
+    {
+        private IPEndPoint m_ipeDestination = null;
+        private Chat m_chChat = null;
+
+        /// <summary>
+        /// This hides Form.Show, so labels and note text are set before the window appears, and
+        /// focus goes to the note box afterwards.
+        /// </summary>
+        public void Show(string strTitle, string strDescription, string strText, string strSend, string strCancel)
+        {
+            Text = strTitle;
+            m_txtNote.Text = strText;
+            m_labelDescription.Text = strDescription;
+            m_buttonSend.Text = strSend;
+            m_buttonCancel.Text = strCancel;
+            base.Show();
+            m_txtNote.Select();
+        }
+
+        private void OnSend(object sender, EventArgs e)
+        {
+            MessageHeader m = null;
+
+            // The note text goes in the message object; Chat and Destination must be set before
+            // sending, and the window closes right after the send call.
+            m = new MessageHeader(MessageType.NoteWrite);
+            m.Object = m_txtNote.Text;
+            Chat.Send(m, Destination);
+            this.Close();
+        }
+
+        private void OnCancel(object sender, EventArgs e)
+        {
+            this.Close();
+        }
+
+        public IPEndPoint Destination
+        {
+            get 
+            {
+                return m_ipeDestination;
+            }
+
+            set 
+            {
+                m_ipeDestination = value;
+            }
+        }
+
+        public Chat Chat
+        {
+            get 
+            {
+                return m_chChat;
+            }
+
+            set
+            {
+                m_chChat = value;
+            }
+        }
+
+        private Label m_labelDescription;
+        private TextBox m_txtNote;
+        private Button m_buttonSend;
+        private Button m_buttonCancel;
+    }
+}
