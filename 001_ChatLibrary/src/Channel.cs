@@ -39,6 +39,18 @@ namespace ChatLibrary
         private object m_objTag;
 
         /// <summary>
+        /// The channel starts with no members and the Auto connection type; Join registers it with
+        /// the parent chat.
+        /// </summary>
+        public Channel(Chat chat, string strName)
+        {
+            this.m_chatParent = chat;
+            this.m_strName = strName;
+            this.m_arUsers = new ChatLibrary.Collections.UserCollection();
+            this.m_eType = ChannelConnectionType.Auto;
+        }
+
+        /// <summary>
         /// Channels are identified by name only. A null argument throws on GetType.
         /// </summary>
         public override bool Equals(object @object)
@@ -144,7 +156,7 @@ namespace ChatLibrary
                         Send(msgMessage, Users[i]);
                     }
                     break;
-                case ChannelConnectionType.Automatic:
+                case ChannelConnectionType.Auto:
                     if (Users.Count <= 3)
                     {
                         for (i = 0; i < Users.Count; i++)
@@ -287,6 +299,29 @@ namespace ChatLibrary
             }
         }
 
+        /// <summary>
+        /// A response (bResponse true) only fills a topic the channel does not have yet, since
+        /// several members may answer one CheckTopic; a local assignment or a Topic message always
+        /// applies. TopicChanged fires only when the topic really changes.
+        /// </summary>
+        public void ChangeTopic(string strTopic, bool bResponse)
+        {
+            string strOld;
+
+            if (bResponse && (this.m_strTopic != null))
+            {
+                return;
+            }
+
+            strOld = this.m_strTopic;
+            this.m_strTopic = strTopic;
+
+            if (!String.Equals(strOld, strTopic) && (this.TopicChanged != null))
+            {
+                this.TopicChanged(this, new ChangeEventArgs { OldObject = strOld, NewObject = strTopic });
+            }
+        }
+
         public virtual IEnumerator GetEnumerator()
         {
             return m_arUsers.GetEnumerator();
@@ -395,6 +430,19 @@ namespace ChatLibrary.Collections
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Returns the index of the new channel; Changed fires after the add.
+        /// </summary>
+        public int Add(Channel chChannel)
+        {
+            int nIndex;
+
+            nIndex = this.m_arChannels.Add(chChannel);
+            RaiseEvent();
+
+            return nIndex;
         }
 
         public int IndexOf(Channel chChannel)

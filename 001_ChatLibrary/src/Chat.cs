@@ -151,6 +151,25 @@ namespace ChatLibrary
 			m_arChannels = new ChannelCollection();
 		}
 
+		/// <summary>
+		/// The counterpart of Leave: the listener hands every datagram to MessageHandler, the
+		/// terminator is unique to this connection so no other sender can stop it, and the Join
+		/// carries the local user, whose endpoint is now the connection's.
+		/// </summary>
+		public void Join(int nPort, IPEndPoint ipeGroup)
+		{
+			m_conCore.Receive += new ConnectionEventHandler(MessageHandler);
+			m_conCore.Terminator = Guid.NewGuid().ToByteArray();
+			m_conCore.Connect(nPort, ipeGroup);
+
+			LocalUser.EndPoint = m_conCore.LocalEndPoint;
+
+			MessageHeader msgMessage = new MessageHeader(MessageType.Join);
+			msgMessage.Object = LocalUser;
+
+			Send(msgMessage);
+		}
+
 		public void Leave()
 		{
 			Send(new MessageHeader(MessageType.Leave));

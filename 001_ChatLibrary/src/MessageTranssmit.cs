@@ -83,6 +83,15 @@ namespace ChatLibrary
     {
         private MessageHeader m_msgMessage;
 
+        public MessageEventArgs()
+        {
+        }
+
+        public MessageEventArgs(MessageHeader msgMessage)
+        {
+            this.m_msgMessage = msgMessage;
+        }
+
         public MessageHeader Message
         {
             get

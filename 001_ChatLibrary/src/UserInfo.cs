@@ -32,6 +32,10 @@ namespace ChatLibrary
 
         private object m_objTag;
 
+        public UserInfo()
+        {
+        }
+
         public UserInfo(string strNickName, IPEndPoint ipeEndPoint, UserState eState)
         {
             this.m_strNickName = strNickName;
@@ -73,6 +77,18 @@ namespace ChatLibrary
             objThis.Image = (Image)Image.Clone();
 
             return objThis;
+        }
+
+        /// <summary>
+        /// Merges another copy of the same user into this one through the properties, so their
+        /// change events fire as each setter decides.
+        /// </summary>
+        public void Update(UserInfo uUser)
+        {
+            NickName = uUser.NickName;
+            State = uUser.State;
+            Focus = uUser.Focus;
+            Image = uUser.Image;
         }
 
         public string NickName
@@ -226,6 +242,11 @@ namespace ChatLibrary.Collections
             return this.m_arUsersInfo.Contains(uUser);
         }
 
+        public void Add(UserInfo uUser)
+        {
+            this.m_arUsersInfo.Add(uUser);
+        }
+
         public void Clear()
         {
             this.m_arUsersInfo.Clear();
@@ -300,6 +321,11 @@ namespace ChatLibrary.Collections
         public bool Contains(IPEndPoint ipeUser)
         {
             return this.m_arUsers.Contains(ipeUser);
+        }
+
+        public void Add(IPEndPoint ipeUser)
+        {
+            this.m_arUsers.Add(ipeUser);
         }
 
         public void Clear()
