@@ -4,8 +4,6 @@ using System.Drawing.Imaging;
 
 using ChatLibrary;
 
-using mshtml;
-
 namespace MaChat
 {
 	/// <summary>
@@ -17,6 +15,24 @@ namespace MaChat
         private ChannelBrowser m_browserChannel;
         private TextBox m_txtMessage;
         private Label m_labelHider;
+
+        /// <summary>
+        /// Creates the page of a Channel: its history above and the message box at the bottom.
+        /// </summary>
+        public ChannelPage(Channel channel)
+        {
+            m_browserChannel = new ChannelBrowser(channel);
+            m_txtMessage = new TextBox();
+            m_txtMessage.Dock = DockStyle.Bottom;
+            m_labelHider = new Label();
+
+            Controls.Add(m_labelHider);
+            Controls.Add(m_browserChannel);
+            Controls.Add(m_txtMessage);
+
+            Resize += new EventHandler(OnResize);
+            m_txtMessage.KeyPress += new KeyPressEventHandler(OnTxtBoxKeyPress);
+        }
 
         /// <summary>
         /// Gets reference to the ChannelBrowser Browser Control which displays

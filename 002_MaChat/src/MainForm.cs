@@ -46,9 +46,48 @@ namespace MaChat
 
         private ImageList[] m_ilIcons = null;
 
+        private bool m_bClosed = false;
+
         #endregion
 
         #region Program Entry
+
+        [STAThread]
+        static void Main()
+        {
+            m_resourcesText = new ResourceManager("MaChat.Resources.Text", typeof(MainForm).Assembly);
+            m_resourcesImages = new ResourceManager("MaChat.Resources.Images", typeof(MainForm).Assembly);
+            LoadOptions();
+
+            Application.Run(new MainForm());
+        }
+
+        /// <summary>
+        /// A value that the registry key does not hold yet takes its default; the nickname's is
+        /// the user's login name.
+        /// </summary>
+        private static void LoadOptions()
+        {
+            RegistryKey keyOptions = Registry.CurrentUser.CreateSubKey(@"Software\MaChat");
+
+            m_cOptions = new Options();
+            m_cOptions.NickName = (string)keyOptions.GetValue("NickName", Environment.UserName);
+            m_cOptions.Group = (string)keyOptions.GetValue("Group", "239.255.42.42");
+            m_cOptions.Port = (int)keyOptions.GetValue("Port", 4242);
+            m_cOptions.Colors = (int)keyOptions.GetValue("Colors", 0);
+            keyOptions.Close();
+        }
+
+        private static void SaveOptions()
+        {
+            RegistryKey keyOptions = Registry.CurrentUser.CreateSubKey(@"Software\MaChat");
+
+            keyOptions.SetValue("NickName", m_cOptions.NickName);
+            keyOptions.SetValue("Group", m_cOptions.Group);
+            keyOptions.SetValue("Port", m_cOptions.Port);
+            keyOptions.SetValue("Colors", m_cOptions.Colors);
+            keyOptions.Close();
+        }
 
         public static Options GetOptions()
         {
@@ -132,7 +171,7 @@ namespace MaChat
 
                     if (userInfo != null)
                     {
-                        if (message.Type == MessageType.UserFound)
+                        if (message.Type == MessageType.Join)
                         {
                             ListViewItem newListViewItem = new ListViewItem();
 
@@ -148,7 +187,7 @@ namespace MaChat
 
                             m_lvUsers.Items.Add(newListViewItem);
                         }
-                        else if (message.Type == MessageType.UserLost)
+                        else if (message.Type == MessageType.Leave)
                         {
                             // Removal matches on the endpoint stored in Tag; items with no Tag are
                             // skipped rather than cast.
@@ -533,7 +572,7 @@ namespace MaChat
                 image = m_ilIcons[(bSmall ? 0 : 1)].Images[(bLocal ? 0 : 1)];
             }
 
-            if (eState == UserState.Present)
+            if (eState == UserState.Normal)
             {
                 return image;
             }
@@ -572,8 +611,118 @@ namespace MaChat
             return browserPage;
         }
 
+        private TabPage CreateWebBrowser()
+        {
+            WebBrowserPage webBrowserP = null;
+            TabPage tabPageWeb = null;
+
+            webBrowserP = new WebBrowserPage();
+            webBrowserP.UpdateUI += new UpdateUIEventHandler(OnTabPageUpdateUI);
+            webBrowserP.WebBrowser.ContextMenu += new WebBrowser.ContextMenuEventHandler(OnContextMenu);
+
+            tabPageWeb = new TabPage(GetString("TabWebBrowser"), webBrowserP);
+            m_tabMain.TabPages.Add(tabPageWeb);
+
+            return tabPageWeb;
+        }
+
+        /// <summary>
+        /// Asks for the channel's topic, sets it and tells the channel; a cancelled or empty answer
+        /// changes nothing.
+        /// </summary>
+        private void ChangeTopic(Channel channel)
+        {
+            string strTopic = null;
+            MessageHeader message = null;
+
+            strTopic = Microsoft.VisualBasic.Interaction.InputBox(GetString("TopicPrompt"), GetString("TopicTitle"), channel.Topic, -1, -1);
+            if (strTopic.Length > 0)
+            {
+                channel.Topic = strTopic;
+
+                message = new MessageHeader(MessageType.Topic);
+                message.Object = strTopic;
+                channel.Send(message);
+            }
+        }
+
+        /// <summary>
+        /// A picture larger than one datagram can carry is reported instead of sent.
+        /// </summary>
+        private void SendImage(Channel channel, string strFile)
+        {
+            MessageHeader message = null;
+
+            message = new MessageHeader(MessageType.Image);
+            message.Object = Image.FromFile(strFile);
+            try
+            {
+                channel.Send(message, channel.ConnectionType);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                MessageBox.Show(this, GetString("ImageTooLarge"), GetString("Title"));
+            }
+        }
+
+        private void ChangeState(UserState eState)
+        {
+            for (int i = 0; i < m_menuState.MenuCommands.Count; i++)
+            {
+                m_menuState.MenuCommands[i].Checked = (i == (int)eState);
+            }
+
+            Chat.LocalUser.State = eState;
+            Chat.SendLocalUserInfo();
+        }
+
+        private void UpdateTitleBar()
+        {
+            if (m_tabMain.SelectedTab == null)
+            {
+                Text = GetString("Title");
+            }
+            else
+            {
+                Text = m_tabMain.SelectedTab.Title + " - " + GetString("Title");
+            }
+        }
+
+        /// <summary>
+        /// Leaves every channel and the group and saves the options, then ends the program. The
+        /// work is done once, however often this is called (menu, then the closing window).
+        /// </summary>
+        private void CloseApp()
+        {
+            if (m_bClosed)
+            {
+                return;
+            }
+            m_bClosed = true;
+
+            // Leave removes the channel from the list.
+            while (Chat.Channels.Count > 0)
+            {
+                Chat.Channels[0].Leave();
+            }
+            Chat.Leave();
+            SaveOptions();
+
+            Application.Exit();
+        }
+
         #endregion
         #region Override & Overload Methods & event handlers
+
+        /// <summary>
+        /// The group is joined once the window's handle exists, so the proxy can pass the Join
+        /// echo on to it.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Chat.Join(m_cOptions.Port, new IPEndPoint(IPAddress.Parse(m_cOptions.Group), m_cOptions.Port));
+        }
 
         protected override void OnClosed(EventArgs e)
 		{
@@ -681,6 +830,148 @@ namespace MaChat
             }
         }
 
+        private void OnToolBarSendImage(object sender, EventArgs e)
+        {
+            OpenFileDialog dialogImage = null;
+
+            if (m_tabMain.SelectedTab != null && m_tabMain.SelectedTab.Control.GetType() == typeof(ChannelPage))
+            {
+                dialogImage = new OpenFileDialog();
+                dialogImage.Filter = GetString("ImageFilter");
+                if (dialogImage.ShowDialog(this) == DialogResult.OK)
+                {
+                    SendImage(((ChannelPage)m_tabMain.SelectedTab.Control).ChannelBrowser.Channel, dialogImage.FileName);
+                }
+            }
+        }
+
+        private void OnToolBarBack(object sender, EventArgs e)
+        {
+            if (m_tabMain.SelectedTab != null && m_tabMain.SelectedTab.Control.GetType() == typeof(WebBrowserPage))
+            {
+                ((WebBrowserPage)m_tabMain.SelectedTab.Control).WebBrowser.GoBack();
+            }
+        }
+
+        private void OnToolBarForward(object sender, EventArgs e)
+        {
+            if (m_tabMain.SelectedTab != null && m_tabMain.SelectedTab.Control.GetType() == typeof(WebBrowserPage))
+            {
+                ((WebBrowserPage)m_tabMain.SelectedTab.Control).WebBrowser.GoForward();
+            }
+        }
+
+        /// <summary>
+        /// Enter sends the message box's text to its channel and clears the box; an empty box
+        /// sends nothing.
+        /// </summary>
+        private void OnTxtBoxKeyPress(object sender, KeyPressEventArgs e)
+        {
+            ChannelPage channelP = (ChannelPage)sender;
+
+            if (e.KeyChar == '\r')
+            {
+                if (channelP.MessageTextBox.Text.Length > 0)
+                {
+                    channelP.ChannelBrowser.Channel.Send(channelP.MessageTextBox.Text);
+                    channelP.MessageTextBox.Clear();
+                }
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// Copy and Select all work on the document of the browser that asked.
+        /// </summary>
+        private void OnContextMenu(object sender, WebBrowser.ContextMenuEventArgs e)
+        {
+            HtmlDocument document = ((WebBrowser.WebBrowserEx)sender).Document;
+            PopupMenu popupMenu = new PopupMenu();
+
+            popupMenu.MenuCommands.Add(new MenuCommand(GetString("MenuCopy"), delegate { document.ExecCommand("Copy", false, null); }));
+            popupMenu.MenuCommands.Add(new MenuCommand(GetString("MenuSelectAll"), delegate { document.ExecCommand("SelectAll", false, null); }));
+            SetPopupMenuColors(popupMenu);
+            popupMenu.TrackPopup(e.Point);
+        }
+
+        /// <summary>
+        /// Opens a private channel with the selected user, unless that is the local user.
+        /// </summary>
+        private void OnUsersDoubleClick(object sender, EventArgs e)
+        {
+            IPEndPoint ipeUser = null;
+
+            if (m_lvUsers.SelectedItems.Count == 1)
+            {
+                ipeUser = (IPEndPoint)m_lvUsers.SelectedItems[0].Tag;
+                if (!ipeUser.Equals(Chat.LocalUser.EndPoint))
+                {
+                    m_tabMain.SelectedTab = CreateChannelP(ipeUser, false);
+                }
+            }
+        }
+
+        private void OnUsersMouseUp(object sender, MouseEventArgs e)
+        {
+            ListViewItem listViewItem = m_lvUsers.GetItemAt(e.X, e.Y);
+            PopupMenu popupMenu = null;
+
+            if (e.Button == MouseButtons.Right && listViewItem != null)
+            {
+                listViewItem.Selected = true;
+
+                popupMenu = new PopupMenu();
+                popupMenu.MenuCommands.Add(new MenuCommand(GetString("MenuPrivateChat"), new EventHandler(OnUsersDoubleClick)));
+                SetPopupMenuColors(popupMenu);
+                popupMenu.TrackPopup(m_lvUsers.PointToScreen(e.Location));
+            }
+        }
+
+        private void OnMenuStateNormal(object sender, EventArgs e)
+        {
+            ChangeState(UserState.Normal);
+        }
+
+        private void OnMenuStateDND(object sender, EventArgs e)
+        {
+            ChangeState(UserState.DND);
+        }
+
+        private void OnMenuStateBRB(object sender, EventArgs e)
+        {
+            ChangeState(UserState.BRB);
+        }
+
+        private void OnMenuStateAway(object sender, EventArgs e)
+        {
+            ChangeState(UserState.Away);
+        }
+
+        private void OnMenuStateOffline(object sender, EventArgs e)
+        {
+            ChangeState(UserState.Offline);
+        }
+
+        private void OnMenuViewLargeIcons(object sender, EventArgs e)
+        {
+            m_lvUsers.View = View.LargeIcon;
+        }
+
+        private void OnMenuViewSmallIcons(object sender, EventArgs e)
+        {
+            m_lvUsers.View = View.SmallIcon;
+        }
+
+        /// <summary>
+        /// Asks everyone again; plain event args make OnChangeUsers rebuild the list, which the
+        /// answers then fill.
+        /// </summary>
+        private void OnMenuViewRefresh(object sender, EventArgs e)
+        {
+            Chat.Refresh();
+            OnChangeUsers(this, e);
+        }
+
         private void OnAddresKeyPress(object sender, KeyPressEventArgs e)
         {
             TabPage tabPage = null;
@@ -703,13 +994,13 @@ namespace MaChat
         #endregion
         #region Common Utilits
 
-        private static string GetString(string strName)
+        internal static string GetString(string strName)
         {
             string strValue = m_resourcesText.GetString(strName);
             return strValue;
         }
 
-        private Image GetImage(string strName)
+        internal static Image GetImage(string strName)
         {
             Image imageValue;
             object objTemp = null;

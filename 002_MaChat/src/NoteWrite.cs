@@ -32,7 +32,7 @@ namespace MaChat
 
             // The note text goes in the message object; Chat and Destination must be set before
             // sending, and the window closes right after the send call.
-            m = new MessageHeader(MessageType.NoteWrite);
+            m = new MessageHeader(MessageType.Note);
             m.Object = m_txtNote.Text;
             Chat.Send(m, Destination);
             this.Close();

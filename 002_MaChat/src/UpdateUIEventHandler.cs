@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 
@@ -7,6 +8,27 @@ namespace MaChat
 	/// Defines the delegate for UpdateUI Event
 	/// </summary>
 	public delegate void UpdateUIEventHandler(object sender, UpdateUIEventArgs e); 
+
+	/// <summary>
+	/// Tells which UI element of a page changed.
+	/// </summary>
+	public class UpdateUIEventArgs : EventArgs
+	{
+		private UpdateUIElement m_eElement;
+
+		public UpdateUIEventArgs(UpdateUIElement eElement)
+		{
+			m_eElement = eElement;
+		}
+
+		public UpdateUIElement Element
+		{
+			get
+			{
+				return m_eElement;
+			}
+		}
+	}
   
 
 	/// <summary>

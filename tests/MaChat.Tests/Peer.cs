@@ -30,6 +30,18 @@ namespace MaChat.Tests
             Udp.JoinMulticastGroup(Group);
         }
 
+        /// <summary>
+        /// Hears only the group's datagrams to that port, beside a chat that listens on it.
+        /// </summary>
+        public Peer(int nGroupPort)
+        {
+            EndPoint = new IPEndPoint(Group, nGroupPort);
+            Udp = new UdpClient();
+            Udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            Udp.Client.Bind(EndPoint);
+            Udp.JoinMulticastGroup(Group);
+        }
+
         public static int NextPort()
         {
             return Interlocked.Increment(ref s_nNextPort);

@@ -13,6 +13,18 @@ namespace MaChat.Controls
         private VScrollBar m_scrollBar;
 
         /// <summary>
+        /// The scroll bar stands on the right, hidden until the buttons overflow.
+        /// </summary>
+        public ToolBar()
+        {
+            m_scrollBar = new VScrollBar();
+            m_scrollBar.Dock = DockStyle.Right;
+            m_scrollBar.Visible = false;
+            m_scrollBar.Scroll += new ScrollEventHandler(OnScroll);
+            base.Controls.Add(m_scrollBar);
+        }
+
+        /// <summary>
         /// Provides a method to add a new button to the ToolBar instance.
         /// </summary>
         /// <param name="strText"></param>

@@ -1,5 +1,10 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MaChat.WebBrowser;
 
@@ -19,9 +24,65 @@ namespace MaChat.Utility
 
         #endregion
 
+        #region Smileys
+
+        /// <summary>
+        /// Writes each smiley's picture from the image resources to a folder under the temp path,
+        /// and keeps the smiley's text with the picture's file.
+        /// </summary>
+        private static void LoadIcons()
+        {
+            string[] arTexts = { ":)", ":(", ";)", ":D", ":P" };
+            string[] arNames = { "SmileyHappy", "SmileySad", "SmileyWink", "SmileyGrin", "SmileyTongue" };
+            string strFolder = Path.Combine(Path.GetTempPath(), "MaChat");
+
+            Directory.CreateDirectory(strFolder);
+            m_strSmiley = new string[arTexts.Length, 2];
+            for (int i = 0; i < arTexts.Length; i++)
+            {
+                m_strSmiley[i, 0] = arTexts[i];
+                m_strSmiley[i, 1] = Path.Combine(strFolder, arNames[i] + ".png");
+                MainForm.GetImage(arNames[i]).Save(m_strSmiley[i, 1], ImageFormat.Png);
+                arTexts[i] = Regex.Escape(arTexts[i]);
+            }
+            m_strSmileyPattern = "(" + String.Join("|", arTexts) + ")";
+        }
+
+        /// <summary>
+        /// Turns chat text into HTML: the text encoded, each smiley as its picture and each line
+        /// break as a break.
+        /// </summary>
+        public static string FormatText(string strText)
+        {
+            StringBuilder sbHTML = new StringBuilder();
+            string[] arParts = Regex.Split(strText, m_strSmileyPattern);
+
+            // The pattern captures the smileys, so the parts alternate: text, smiley, text...
+            for (int nPart = 0; nPart < arParts.Length; nPart++)
+            {
+                if (nPart % 2 == 0)
+                {
+                    sbHTML.Append(WebUtility.HtmlEncode(arParts[nPart]).Replace("\r\n", "<br>").Replace("\n", "<br>"));
+                    continue;
+                }
+                for (int i = 0; i < m_strSmiley.GetLength(0); i++)
+                {
+                    if (m_strSmiley[i, 0] == arParts[nPart])
+                    {
+                        sbHTML.Append("<img src=\"" + new Uri(m_strSmiley[i, 1]).AbsoluteUri + "\">");
+                    }
+                }
+            }
+
+            return sbHTML.ToString();
+        }
+
+        #endregion
+
         #region Fields
 
         private static string[,] m_strSmiley;
+        private static string m_strSmileyPattern;
 
         #endregion
     }
@@ -36,6 +97,27 @@ namespace MaChat.Utility
         public static Image ConvertToGrayScale(Image image)
         {
             return null;
+        }
+
+        #endregion
+
+        #region Combine images
+
+        /// <summary>
+        /// Draws the overlay over the image on a new picture of 16 (bSmall) or 32 pixels.
+        /// </summary>
+        public static Image CombineImages(Image image, Image overlay, bool bSmall)
+        {
+            int nSize = bSmall ? 16 : 32;
+            Bitmap bitmapCombined = new Bitmap(nSize, nSize);
+
+            using (Graphics graphics = Graphics.FromImage(bitmapCombined))
+            {
+                graphics.DrawImage(image, 0, 0, nSize, nSize);
+                graphics.DrawImage(overlay, 0, 0, nSize, nSize);
+            }
+
+            return bitmapCombined;
         }
 
         #endregion

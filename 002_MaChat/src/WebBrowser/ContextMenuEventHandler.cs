@@ -1,3 +1,5 @@
+using System;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace MaChat.WebBrowser
@@ -6,6 +8,37 @@ namespace MaChat.WebBrowser
     /// Defines the delegate for context menu events.
     /// </summary>
     public delegate void ContextMenuEventHandler(object sender, ContextMenuEventArgs e);
+
+    /// <summary>
+    /// The context of a context menu event and the point on the screen where it was asked for.
+    /// </summary>
+    public class ContextMenuEventArgs : EventArgs
+    {
+        private ContextMenuConstants m_eContext;
+        private Point m_point;
+
+        public ContextMenuEventArgs(ContextMenuConstants eContext, Point point)
+        {
+            m_eContext = eContext;
+            m_point = point;
+        }
+
+        public ContextMenuConstants Context
+        {
+            get
+            {
+                return m_eContext;
+            }
+        }
+
+        public Point Point
+        {
+            get
+            {
+                return m_point;
+            }
+        }
+    }
 
     /// <summary>
     /// Specifies the context of the context menu event.

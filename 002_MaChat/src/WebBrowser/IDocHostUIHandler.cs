@@ -92,4 +92,54 @@ namespace MaChat.WebBrowser
         void FilterDataObject(IDataObject pDO, IDataObject
 			ppDORet);
     };
+
+    /// <summary>
+    /// The native POINT.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct tagPOINT
+    {
+        public int x;
+        public int y;
+    }
+
+    /// <summary>
+    /// The native RECT.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct tagRECT
+    {
+        public int left;
+        public int top;
+        public int right;
+        public int bottom;
+    }
+
+    /// <summary>
+    /// The native MSG.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct tagMSG
+    {
+        public IntPtr hwnd;
+        public uint message;
+        public IntPtr wParam;
+        public IntPtr lParam;
+        public uint time;
+        public tagPOINT pt;
+    }
+
+    /// <summary>
+    /// The native DOCHOSTUIINFO. It is a class, so the viewer passes a pointer to its own copy,
+    /// which GetHostInfo fills in place.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public class DOCHOSTUIINFO
+    {
+        public uint cbSize;
+        public uint dwFlags;
+        public uint dwDoubleClick;
+        public IntPtr pchHostCss;
+        public IntPtr pchHostNS;
+    }
 }

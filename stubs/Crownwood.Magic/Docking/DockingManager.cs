@@ -90,12 +90,12 @@ namespace Crownwood.Magic.Docking
             Controls.Add(m_tabContents);
             Controls.Add(m_labelCaption);
 
-            m_labelCaption.MouseUp += new MouseEventHandler(OnMouseUp);
-            m_tabContents.MouseUp += new MouseEventHandler(OnMouseUp);
-            MouseUp += new MouseEventHandler(OnMouseUp);
+            m_labelCaption.MouseUp += new MouseEventHandler(OnCaptionMouseUp);
+            m_tabContents.MouseUp += new MouseEventHandler(OnCaptionMouseUp);
+            MouseUp += new MouseEventHandler(OnCaptionMouseUp);
         }
 
-        private void OnMouseUp(object sender, MouseEventArgs e)
+        private void OnCaptionMouseUp(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Right)
             {
