@@ -57,19 +57,19 @@ namespace MaChat
 
 			channel.TextMsg += delegate(object sender, MessageEventArgs e)
 			{
-				RaiseHTMLChange(channel, "<b>" + GetNickName(e.Message.Sender) + ":</b> " + Utility.TextFormatter.FormatText((string)e.Message.Object) + "<br>");
+				RaiseHTMLChange(channel, "<b>" + GetHTMLNickName(e.Message.Sender) + ":</b> " + Utility.TextFormatter.FormatText((string)e.Message.Object) + "<br>");
 			};
 			channel.ImageMsg += delegate(object sender, MessageEventArgs e)
 			{
-				RaiseHTMLChange(channel, "<b>" + GetNickName(e.Message.Sender) + ":</b><br><img src=\"" + SaveImage((Image)e.Message.Object) + "\"><br>");
+				RaiseHTMLChange(channel, "<b>" + GetHTMLNickName(e.Message.Sender) + ":</b><br><img src=\"" + SaveImage((Image)e.Message.Object) + "\"><br>");
 			};
 			channel.UserJoinMsg += delegate(object sender, MessageEventArgs e)
 			{
-				RaiseHTMLChange(channel, "<i>" + String.Format(MainForm.GetString("HTMLUserJoin"), GetNickName(e.Message.Sender)) + "</i><br>");
+				RaiseHTMLChange(channel, "<i>" + String.Format(MainForm.GetString("HTMLUserJoin"), GetHTMLNickName(e.Message.Sender)) + "</i><br>");
 			};
 			channel.UserLeaveMsg += delegate(object sender, MessageEventArgs e)
 			{
-				RaiseHTMLChange(channel, "<i>" + String.Format(MainForm.GetString("HTMLUserLeave"), GetNickName(e.Message.Sender)) + "</i><br>");
+				RaiseHTMLChange(channel, "<i>" + String.Format(MainForm.GetString("HTMLUserLeave"), GetHTMLNickName(e.Message.Sender)) + "</i><br>");
 			};
 			channel.TopicChanged += delegate(object sender, ChangeEventArgs e)
 			{
@@ -103,23 +103,27 @@ namespace MaChat
 		}
 
 		/// <summary>
-		/// The HTML-encoded nickname of the local or a remote user; the endpoint for a user not
-		/// known yet.
+		/// The nickname of the local or a remote user; the endpoint for a user not known yet.
 		/// </summary>
-		private string GetNickName(IPEndPoint ipeUser)
+		internal static string GetNickName(Chat chat, IPEndPoint ipeUser)
 		{
 			UserInfo userInfo = null;
 
-			if (ipeUser.Equals(m_chat.LocalUser.EndPoint))
+			if (ipeUser.Equals(chat.LocalUser.EndPoint))
 			{
-				userInfo = m_chat.LocalUser;
+				userInfo = chat.LocalUser;
 			}
 			else
 			{
-				userInfo = m_chat.UsersInfo.UserInfoFromEndPoint(ipeUser);
+				userInfo = chat.UsersInfo.UserInfoFromEndPoint(ipeUser);
 			}
 
-			return WebUtility.HtmlEncode((userInfo == null) ? ipeUser.ToString() : userInfo.NickName);
+			return (userInfo == null) ? ipeUser.ToString() : userInfo.NickName;
+		}
+
+		private string GetHTMLNickName(IPEndPoint ipeUser)
+		{
+			return WebUtility.HtmlEncode(GetNickName(m_chat, ipeUser));
 		}
 
 		/// <summary>

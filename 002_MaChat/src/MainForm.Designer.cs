@@ -25,6 +25,7 @@ namespace MaChat
 			m_proxyChat.UserLeaveMsg += new MessageEventHandler(OnChangeUsers);
 			m_proxyChat.UserUpdateMsg += new MessageEventHandler(OnChangeUsers);
 			m_proxyChat.InviteMsg += new MessageEventHandler(OnInvite);
+			m_proxyChat.NoteMsg += new MessageEventHandler(OnNote);
 			m_proxyChat.HTMLChange += new HTMLChangeEventHandler(OnHTMLChange);
 			Chat.LocalUser.NickName = m_cOptions.NickName;
 

@@ -711,6 +711,19 @@ namespace MaChat
             Application.Exit();
         }
 
+        /// <summary>
+        /// Opens a note window addressed to the user.
+        /// </summary>
+        internal static void WriteNote(Chat chat, IPEndPoint ipeUser)
+        {
+            NoteWrite noteWrite = new NoteWrite();
+
+            noteWrite.Chat = chat;
+            noteWrite.Destination = ipeUser;
+            noteWrite.Show(String.Format(GetString("NoteWriteTitle"), ChatProxy.GetNickName(chat, ipeUser)), GetString("NoteWriteDescription"),
+                "", GetString("NoteSend"), GetString("NoteCancel"));
+        }
+
         #endregion
         #region Override & Overload Methods & event handlers
 
@@ -922,12 +935,31 @@ namespace MaChat
 
                 popupMenu = new PopupMenu();
                 popupMenu.MenuCommands.Add(new MenuCommand(GetString("MenuPrivateChat"), new EventHandler(OnUsersDoubleClick)));
+                popupMenu.MenuCommands.Add(new MenuCommand(GetString("MenuSendNote"), new EventHandler(OnUsersSendNote)));
                 SetPopupMenuColors(popupMenu);
                 popupMenu.TrackPopup(m_lvUsers.PointToScreen(e.Location));
             }
         }
 
-        private void OnMenuStateNormal(object sender, EventArgs e)
+        private void OnUsersSendNote(object sender, EventArgs e)
+        {
+            WriteNote(Chat, (IPEndPoint)m_lvUsers.SelectedItems[0].Tag);
+        }
+
+        /// <summary>
+        /// A note from a user opens in a window of its own.
+        /// </summary>
+        private void OnNote(object sender, MessageEventArgs e)
+        {
+            NoteRead noteRead = new NoteRead();
+
+            noteRead.Chat = Chat;
+            noteRead.Destination = e.Message.Sender;
+            noteRead.Show(String.Format(GetString("NoteReadTitle"), ChatProxy.GetNickName(Chat, e.Message.Sender)), GetString("NoteReadDescription"),
+                (string)e.Message.Object, GetString("NoteReply"), GetString("NoteCancel"));
+        }
+
+                private void OnMenuStateNormal(object sender, EventArgs e)
         {
             ChangeState(UserState.Normal);
         }

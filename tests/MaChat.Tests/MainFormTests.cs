@@ -236,5 +236,25 @@ namespace MaChat.Tests
                 Assert.Null(group.Receive(MessageType.Leave, 500));
             }
         }
+
+        [Fact]
+        public void ANoteOpensWithItsTextAndReplySendsOneToTheSender()
+        {
+            using (var peer = new Peer())
+            using (var app = new App())
+            {
+                NoteRead noteRead = null;
+                peer.Send(MessageType.Note, "hello", app.Chat);
+                Assert.True(Peer.Wait(() => (noteRead = Application.OpenForms.OfType<NoteRead>().FirstOrDefault()) != null));
+                Assert.Equal("hello", app.OnUI(() => ((TextBox)App.Get(noteRead, "m_txtNote")).Text));
+
+                app.Call(App.Get(noteRead, "m_buttonReply"), "OnClick", EventArgs.Empty);
+                NoteWrite noteWrite = Application.OpenForms.OfType<NoteWrite>().Single();
+                app.OnUI(() => ((TextBox)App.Get(noteWrite, "m_txtNote")).Text = "back");
+                app.Call(App.Get(noteWrite, "m_buttonSend"), "OnClick", EventArgs.Empty);
+                Assert.Equal("back", peer.Receive(MessageType.Note).Object);
+                Assert.Empty(Application.OpenForms.OfType<NoteWrite>());
+            }
+        }
     }
 }
