@@ -12,8 +12,7 @@ namespace Crownwood.Magic.Menus
     /// </summary>
     public enum Animation
     {
-        None = 0,
-        SlideCenter = 1
+        SlideCenter = 0
     }
 
     /// <summary>
