@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Net;
 using System.Windows.Forms;
 
@@ -61,7 +59,7 @@ namespace MaChat
 			};
 			channel.ImageMsg += delegate(object sender, MessageEventArgs e)
 			{
-				RaiseHTMLChange(channel, "<b>" + GetHTMLNickName(e.Message.Sender) + ":</b><br><img src=\"" + SaveImage((Image)e.Message.Object) + "\"><br>");
+				RaiseHTMLChange(channel, "<b>" + GetHTMLNickName(e.Message.Sender) + ":</b><br><img src=\"" + new Uri(Utility.ImageFormatter.SaveImage((Image)e.Message.Object, Guid.NewGuid().ToString())).AbsoluteUri + "\"><br>");
 			};
 			channel.UserJoinMsg += delegate(object sender, MessageEventArgs e)
 			{
@@ -124,20 +122,6 @@ namespace MaChat
 		private string GetHTMLNickName(IPEndPoint ipeUser)
 		{
 			return WebUtility.HtmlEncode(GetNickName(m_chat, ipeUser));
-		}
-
-		/// <summary>
-		/// Saves a received picture as a file under the temp path and returns its address.
-		/// </summary>
-		private static string SaveImage(Image image)
-		{
-			string strFolder = Path.Combine(Path.GetTempPath(), "MaChat");
-			string strFile = Path.Combine(strFolder, Guid.NewGuid().ToString() + ".png");
-
-			Directory.CreateDirectory(strFolder);
-			image.Save(strFile, ImageFormat.Png);
-
-			return new Uri(strFile).AbsoluteUri;
 		}
 
 		public Chat Chat

@@ -27,22 +27,19 @@ namespace MaChat.Utility
         #region Smileys
 
         /// <summary>
-        /// Writes each smiley's picture from the image resources to a folder under the temp path,
-        /// and keeps the smiley's text with the picture's file.
+        /// Writes each smiley's picture from the image resources to the pictures' folder, and
+        /// keeps the smiley's text with the picture's file.
         /// </summary>
         private static void LoadIcons()
         {
             string[] arTexts = { ":)", ":(", ";)", ":D", ":P" };
             string[] arNames = { "SmileyHappy", "SmileySad", "SmileyWink", "SmileyGrin", "SmileyTongue" };
-            string strFolder = Path.Combine(Path.GetTempPath(), "MaChat");
 
-            Directory.CreateDirectory(strFolder);
             m_strSmiley = new string[arTexts.Length, 2];
             for (int i = 0; i < arTexts.Length; i++)
             {
                 m_strSmiley[i, 0] = arTexts[i];
-                m_strSmiley[i, 1] = Path.Combine(strFolder, arNames[i] + ".png");
-                MainForm.GetImage(arNames[i]).Save(m_strSmiley[i, 1], ImageFormat.Png);
+                m_strSmiley[i, 1] = ImageFormatter.SaveImage(MainForm.GetImage(arNames[i]), arNames[i]);
                 arTexts[i] = Regex.Escape(arTexts[i]);
             }
             m_strSmileyPattern = "(" + String.Join("|", arTexts) + ")";
@@ -97,6 +94,25 @@ namespace MaChat.Utility
         public static Image ConvertToGrayScale(Image image)
         {
             return null;
+        }
+
+        #endregion
+
+        #region Save images
+
+        /// <summary>
+        /// Saves the picture as strName.png in a folder under the temp path, which the histories
+        /// show pictures from, and returns the file's path.
+        /// </summary>
+        public static string SaveImage(Image image, string strName)
+        {
+            string strFolder = Path.Combine(Path.GetTempPath(), "MaChat");
+            string strFile = Path.Combine(strFolder, strName + ".png");
+
+            Directory.CreateDirectory(strFolder);
+            image.Save(strFile, ImageFormat.Png);
+
+            return strFile;
         }
 
         #endregion
