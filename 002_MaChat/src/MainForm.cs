@@ -959,7 +959,7 @@ namespace MaChat
                 (string)e.Message.Object, GetString("NoteReply"), GetString("NoteCancel"));
         }
 
-                private void OnMenuStateNormal(object sender, EventArgs e)
+        private void OnMenuStateNormal(object sender, EventArgs e)
         {
             ChangeState(UserState.Normal);
         }

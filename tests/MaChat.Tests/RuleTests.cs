@@ -65,5 +65,21 @@ namespace MaChat.Tests
             Assert.Equal(Color.Red.ToArgb(), combined.GetPixel(28, 16).ToArgb());
             Assert.Equal(new Size(16, 16), ImageFormatter.CombineImages(image, overlay, true).Size);
         }
+
+        [Fact]
+        public void ConvertToGrayScaleGivesEachPixelItsLuminance()
+        {
+            Bitmap image = new Bitmap(4, 2);
+            for (int i = 0; i < 8; i++)
+            {
+                image.SetPixel(i % 4, i / 4, i < 4 ? Color.FromArgb(200, 40, 10) : Color.FromArgb(10, 180, 250));
+            }
+
+            Bitmap gray = (Bitmap)ImageFormatter.ConvertToGrayScale(image);
+            Assert.Equal(image.Size, gray.Size);
+            Assert.Equal(Color.FromArgb(84, 84, 84).ToArgb(), gray.GetPixel(1, 0).ToArgb());
+            Assert.Equal(Color.FromArgb(137, 137, 137).ToArgb(), gray.GetPixel(2, 1).ToArgb());
+            Assert.Equal(Color.FromArgb(200, 40, 10).ToArgb(), image.GetPixel(1, 0).ToArgb());
+        }
     }
 }

@@ -89,11 +89,30 @@ namespace MaChat.Utility
         #region Convert to grayscale
 
         /// <summary>
-        /// Always returns null, whatever image is passed.
+        /// Returns a grey copy of the image: each pixel gets the luminance of the original
+        /// (0.299 R + 0.587 G + 0.114 B), alpha is kept and the image passed stays unchanged.
         /// </summary>
         public static Image ConvertToGrayScale(Image image)
         {
-            return null;
+            Bitmap bitmapGray = new Bitmap(image.Width, image.Height);
+            ColorMatrix colorMatrix = new ColorMatrix(new float[][]
+            {
+                new float[] { 0.299f, 0.299f, 0.299f, 0, 0 },
+                new float[] { 0.587f, 0.587f, 0.587f, 0, 0 },
+                new float[] { 0.114f, 0.114f, 0.114f, 0, 0 },
+                new float[] { 0, 0, 0, 1, 0 },
+                new float[] { 0, 0, 0, 0, 1 }
+            });
+
+            using (ImageAttributes attributes = new ImageAttributes())
+            using (Graphics graphics = Graphics.FromImage(bitmapGray))
+            {
+                attributes.SetColorMatrix(colorMatrix);
+                graphics.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height),
+                    0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+            }
+
+            return bitmapGray;
         }
 
         #endregion
