@@ -38,12 +38,6 @@ namespace Crownwood.Magic.Menus
             }
         }
 
-        public event EventHandler Click
-        {
-            add { m_itemHost.Click += value; }
-            remove { m_itemHost.Click -= value; }
-        }
-
         public MenuCommandCollection MenuCommands
         {
             get
