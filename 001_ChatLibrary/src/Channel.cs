@@ -137,7 +137,7 @@ namespace ChatLibrary
         }
 
         /// <summary>
-        /// Automatic sends directly to each member when there are 3 or fewer, and uses the
+        /// Auto sends directly to each member when there are 3 or fewer, and uses the
         /// multicast group otherwise. For example, 3 members get 3 datagrams, while 4 members get 1
         /// multicast send.
         /// </summary>

@@ -144,6 +144,7 @@ namespace ChatLibrary
 		{
 			m_conCore = new Connection();
 			m_sSerializer = new BinaryFormatter();
+			m_sSerializer.Binder = new MessageBinder();
 
 			m_arUsersInfo = new UserInfoCollection();
 			m_uLocalUser = new UserInfo();
@@ -353,6 +354,27 @@ namespace ChatLibrary
 
 			return m_sSerializer.Deserialize(stmSerialized)
 				as MessageHeader;
+		}
+
+		/// <summary>
+		/// Lets the formatter build only the types that the chat's messages carry; a datagram that
+		/// names any other type is refused before anything of it is made.
+		/// </summary>
+		private class MessageBinder : SerializationBinder
+		{
+			private static readonly Type[] m_arTypes = new Type[] {
+				typeof(MessageHeader), typeof(MessageType), typeof(UserInfo), typeof(UserState),
+				typeof(UserFocus), typeof(IPEndPoint), typeof(IPAddress),
+				typeof(System.Net.Sockets.AddressFamily), typeof(Bitmap) };
+
+			public override Type BindToType(string strAssemblyName, string strTypeName)
+			{
+				foreach (Type tType in m_arTypes)
+					if (tType.FullName == strTypeName)
+						return tType;
+
+				throw new SerializationException("Not a chat message type: " + strTypeName);
+			}
 		}
 
 

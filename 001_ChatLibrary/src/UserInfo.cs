@@ -63,7 +63,7 @@ namespace ChatLibrary
 
         /// <summary>
         /// Produces a new endpoint and a cloned image rather than shared references. Focus, Tag and
-        /// event handlers are not copied. A null endpoint or image throws here.
+        /// event handlers are not copied. A null endpoint throws here; a missing image stays missing.
         /// </summary>
         public virtual object Clone()
         {
@@ -74,7 +74,7 @@ namespace ChatLibrary
             objThis.NickName = NickName;
             objThis.State = State;
             objThis.EndPoint = new IPEndPoint(EndPoint.Address, EndPoint.Port);
-            objThis.Image = (Image)Image.Clone();
+            objThis.Image = Image == null ? null : (Image)Image.Clone();
 
             return objThis;
         }

@@ -81,6 +81,7 @@ namespace MaChat.Tests
                 chat.NoteMsg += (s, e) => received.Enqueue(e.Message);
 
                 peer.Send(MessageType.Invite, "room", chat);
+                peer.Send(MessageType.Note, new System.Collections.ArrayList { "not a chat type" }, chat);
                 peer.Send(MessageType.Note, "hello", chat);
                 Assert.True(Peer.Wait(() => received.Count == 2));
                 Assert.Equal(new object[] { "room", "hello" }, System.Array.ConvertAll(received.ToArray(), m => m.Object));
@@ -128,6 +129,24 @@ namespace MaChat.Tests
                 chat.Leave();
                 Assert.Equal(chat.LocalUser.EndPoint, peer.Receive(MessageType.Leave).Sender);
                 Assert.True(chat.ListenerThread.Join(3000));
+            }
+        }
+
+        [Fact]
+        public void AConnectionWithoutATerminatorDeliversDatagramsAndCloses()
+        {
+            var received = new ConcurrentQueue<byte[]>();
+            using (var peer = new Peer())
+            {
+                var connection = new ChatLibrary.Core.Connection();
+                connection.Receive += (s, e) => received.Enqueue(e.Message);
+                int nPort = Peer.NextPort();
+                connection.Connect(nPort, new System.Net.IPEndPoint(Peer.Group, nPort));
+
+                peer.Udp.Send(new byte[] { 1, 2, 3 }, 3, new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, nPort));
+                Assert.True(Peer.Wait(() => received.Count == 1));
+                connection.Close();
+                Assert.False(connection.ListenerThread.IsAlive);
             }
         }
 
@@ -207,6 +226,16 @@ namespace MaChat.Tests
             Assert.Equal(new[] { 1, 1, 1 }, new[] { nNick, nState, nFocus });
             Assert.Equal("other", user.NickName);
             Assert.Equal(UserState.Away, user.State);
+        }
+
+        [Fact]
+        public void CloneCopiesAUserThatHasNoImage()
+        {
+            UserInfo user = new UserInfo("nick", new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 4242), UserState.Away);
+            UserInfo copy = (UserInfo)user.Clone();
+
+            Assert.Equal(new object[] { "nick", UserState.Away, user.EndPoint, null }, new object[] { copy.NickName, copy.State, copy.EndPoint, copy.Image });
+            Assert.NotSame(user.EndPoint, copy.EndPoint);
         }
 
         [Fact]

@@ -67,19 +67,27 @@ namespace ChatLibrary.Core
         }
 
         /// <summary>
-        /// The terminator goes to our own endpoint so the blocked Receive returns and the loop
-        /// breaks. Abort follows as a fallback, and Join waits for the thread before the socket is
-        /// closed. Terminator must be set before Close.
+        /// The terminator, if one is set, goes to our own endpoint so the blocked Receive returns
+        /// and the loop breaks. Abort follows as a fallback, also when that send fails, and Join
+        /// waits for the thread before the socket is closed; a failed send is still thrown.
         /// </summary>
         public void Close()
         {
-            Send(this.m_byteTerminator, m_ipeLocalEndPoint);
+            try
+            {
+                if (this.m_byteTerminator != null)
+                {
+                    Send(this.m_byteTerminator, m_ipeLocalEndPoint);
+                }
+            }
+            finally
+            {
+                this.m_tMainListener.Abort();
+                this.m_tMainListener.Join();
 
-            this.m_tMainListener.Abort();
-            this.m_tMainListener.Join();
-
-            this.m_netUdp.DropMulticastGroup(this.m_ipeMulticastGroup.Address);
-            this.m_netUdp.Close();
+                this.m_netUdp.DropMulticastGroup(this.m_ipeMulticastGroup.Address);
+                this.m_netUdp.Close();
+            }
         }
 
         public void Send(string strText, IPEndPoint ipeRemoteHost)
@@ -109,8 +117,8 @@ namespace ChatLibrary.Core
             byte[] myBuffer;
             IPEndPoint myRemoteEndPoint = null;
 
-            // All exceptions are swallowed and the loop continues, so only the terminator datagram
-            // ends it. A Receive with no subscribers throws here and is swallowed too.
+            // A datagram that fails is dropped, traced, and the loop continues, so only the
+            // terminator datagram ends it. A Receive with no subscribers throws here too.
             while (true)
             {
                 try
@@ -122,19 +130,20 @@ namespace ChatLibrary.Core
                     }
                     this.Receive(this, new ConnectionEventArgs { Message = myBuffer, Sender = myRemoteEndPoint });
                 } 
-                catch (Exception)
+                catch (Exception exError)
                 {
+                    System.Diagnostics.Trace.WriteLine(exError);
                 }
             }
         }
 
         /// <summary>
-        /// Matches only a datagram whose length and every byte equal the terminator. With a null
-        /// Terminator this throws, and the listener swallows the exception.
+        /// Matches only a datagram whose length and every byte equal the terminator; with no
+        /// Terminator set, nothing matches.
         /// </summary>
         private bool CheckForTerminator(byte[] byteMessage)
         {
-            if (byteMessage.Length != this.m_byteTerminator.Length)
+            if (this.m_byteTerminator == null || byteMessage.Length != this.m_byteTerminator.Length)
             {
                 return false;
             }
