@@ -277,9 +277,7 @@ namespace MaChat
         {
             ChannelPage channelP = null;
 
-            // A new private tab is opened first, then every channel tab whose channel equals the
-            // event's channel gets the HTML, which may include the tab just made.
-            OnInvite(this, new MessageEventArgs());
+            // Every channel tab whose channel equals the event's channel gets the HTML.
             for (int i = 0; i < m_tabMain.TabPages.Count; i++)
             {
                 if (m_tabMain.TabPages[i].Control.GetType() == typeof(ChannelPage))
