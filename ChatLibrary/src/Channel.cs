@@ -4,31 +4,23 @@ namespace ChatLibrary
     using System.Collections;
     using ChatLibrary.Collections;
 
-    public partial class Channel : IEnumerable
+    public class Channel : IEnumerable
     {
-        public event MessageEventHandler UserJoinMsg
-;
+        public event MessageEventHandler UserJoinMsg;
 
-        public event MessageEventHandler UserLeaveMsg
-;
+        public event MessageEventHandler UserLeaveMsg;
 
-        public event MessageEventHandler UserUpdateMsg
-;
+        public event MessageEventHandler UserUpdateMsg;
 
-        public event MessageEventHandler TextMsg
-;
+        public event MessageEventHandler TextMsg;
 
-        public event MessageEventHandler ImageMsg
-;
+        public event MessageEventHandler ImageMsg;
 
-        public event ChangeEventHandler TopicChanged
-;
+        public event ChangeEventHandler TopicChanged;
 
-        public event MessageEventHandler UnknownMsg
-;
+        public event MessageEventHandler UnknownMsg;
 
-        public event MessageEventHandler NotHandledMsg
-;
+        public event MessageEventHandler NotHandledMsg;
 
         private ChatLibrary.Collections.UserCollection m_arUsers;
         private ChannelConnectionType m_eType;
@@ -404,8 +396,7 @@ namespace ChatLibrary.Collections
     /// </summary>
     public class ChannelCollection : IEnumerable
     {
-        public event EventHandler Changed
-;
+        public event EventHandler Changed;
 
         private ArrayList m_arChannels;
 

@@ -341,7 +341,7 @@ namespace ChatLibrary
 		{
 			MemoryStream stmSerialized = new MemoryStream();
 
-			m_sSerializer.Serialize(stmSerialized, msgMessage as object);
+			m_sSerializer.Serialize(stmSerialized, msgMessage);
 
 			// return the array of bytes
 

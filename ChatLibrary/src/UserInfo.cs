@@ -5,23 +5,19 @@ namespace ChatLibrary
     using System.Net;
 
     [Serializable]
-    public partial class UserInfo : ICloneable
+    public class UserInfo : ICloneable
     {
         [field: NonSerialized]
-        public event ChatLibrary.ChangeEventHandler NickChange
-;
+        public event ChatLibrary.ChangeEventHandler NickChange;
 
         [field: NonSerialized]
-        public event ChatLibrary.ChangeEventHandler StateChange
-;
+        public event ChatLibrary.ChangeEventHandler StateChange;
 
         [field: NonSerialized]
-        public event ChatLibrary.ChangeEventHandler ImageChange
-;
+        public event ChatLibrary.ChangeEventHandler ImageChange;
 
         [field: NonSerialized]
-        public event ChatLibrary.ChangeEventHandler FocusChange
-;
+        public event ChatLibrary.ChangeEventHandler FocusChange;
 
         private string m_strNickName;
         private IPEndPoint m_ipeEndPoint;
@@ -210,7 +206,7 @@ namespace ChatLibrary.Collections
     using System.Collections;
     using System.Net;
 
-    public partial class UserInfoCollection : IEnumerable
+    public class UserInfoCollection : IEnumerable
     {
         private ArrayList m_arUsersInfo;
 
@@ -309,7 +305,7 @@ namespace ChatLibrary.Collections
         }
     }
 
-    public partial class UserCollection : IEnumerable
+    public class UserCollection : IEnumerable
     {
         private ArrayList m_arUsers;
 

@@ -38,8 +38,7 @@ namespace ChatLibrary.Core
 
     public class Connection
     {
-        public event ConnectionEventHandler Receive
-;
+        public event ConnectionEventHandler Receive;
 
         private IPEndPoint m_ipeLocalEndPoint;
         private IPEndPoint m_ipeMulticastGroup;
