@@ -97,19 +97,16 @@ namespace MaChat
         #endregion
         #region Private & Protected methods & event handlers
 
-        private TabPage CreateChannelP(System.Net.IPEndPoint ipeUser, bool nInvited)
+        private TabPage CreateChannelP(System.Net.IPEndPoint ipeUser, bool bInvited)
         {
             ChannelPage channelP;
             TabPage tabPageChannel = null;
             Channel channelNew = null;
             UserInfo userInfo = null;
 
-            channelNew = null;
-            channelP = null;
-
             userInfo = Chat.UsersInfo.UserInfoFromEndPoint(ipeUser);
 
-            channelNew = m_proxyChat.CreateChannelP(ipeUser, nInvited);
+            channelNew = m_proxyChat.CreateChannelP(ipeUser, bInvited);
 
             channelP = new ChannelPage(channelNew);
             
@@ -137,20 +134,12 @@ namespace MaChat
 
                 if (message.Channel == null)
                 {
-                    userInfo = null;
-
                     ListViewItem listViewItemTemp = null;
 
                     IPEndPoint ipeUserE = null;
                     IPEndPoint ipeUser = null;
 
-                    UserInfo userInfoSender = null;
-
                     bool bLocalUser = false;
-
-                    ipeUserE = null;
-                    ipeUser = null;
-                    bRefresh = false;
 
                     // A UserInfo message carries the new details itself; a message from the local
                     // endpoint uses the local user; for anyone else userInfo stays null, which
@@ -163,10 +152,6 @@ namespace MaChat
                     {
                         userInfo = Chat.LocalUser;
                         bLocalUser = true;
-                    }
-                    else
-                    {
-                        userInfoSender = Chat.UsersInfo.UserInfoFromEndPoint(message.Sender);
                     }
 
                     if (userInfo != null)
@@ -221,7 +206,6 @@ namespace MaChat
                         // so they only shrink when UpdateUsersList clears them.
                         if (message.Type == MessageType.UserInfo)
                         {
-                            listViewItemTemp = null;
                             for (int i = 0; i < m_lvUsers.Items.Count; i++)
                             {
                                 if (m_lvUsers.Items[i].Tag != null)
@@ -507,14 +491,11 @@ namespace MaChat
         /// </summary>
         private void UpdateUsersList()
         {
-            UserInfo UserI = null;
+            UserInfo userInfo = null;
             UserInfo localUserInfo = null;
 
             ListViewItem newListViewItem = null;
             ListViewItem selfUserItem = null;
-
-            UserI = null;
-            newListViewItem = null;
 
             // Layout is suspended during the rebuild to avoid repeated redraws, and resumed
             // without forcing a layout pass.
@@ -540,15 +521,15 @@ namespace MaChat
 
             for (int i = 0; i < Chat.UsersInfo.Count; i++)
             {
-                UserI = Chat.UsersInfo[i];
+                userInfo = Chat.UsersInfo[i];
 
                 newListViewItem = new ListViewItem();
 
-                newListViewItem.Text = UserI.NickName;
-                newListViewItem.Tag = UserI.EndPoint;
+                newListViewItem.Text = userInfo.NickName;
+                newListViewItem.Tag = userInfo.EndPoint;
 
-                m_lvUsers.SmallImageList.Images.Add(AddIcon(UserI.Image, UserI.State, false, true));
-                m_lvUsers.LargeImageList.Images.Add(AddIcon(UserI.Image, UserI.State, false, false));
+                m_lvUsers.SmallImageList.Images.Add(AddIcon(userInfo.Image, userInfo.State, false, true));
+                m_lvUsers.LargeImageList.Images.Add(AddIcon(userInfo.Image, userInfo.State, false, false));
                 newListViewItem.ImageIndex = m_lvUsers.SmallImageList.Images.Count - 1;
 
                 m_lvUsers.Items.Add(newListViewItem);
@@ -574,7 +555,7 @@ namespace MaChat
             {
                 return image;
             }
-            return image = Utility.ImageFormatter.CombineImages(image, m_ilIcons[(bSmall ? 0 : 1)].Images[(int)eState + 1], bSmall);
+            return Utility.ImageFormatter.CombineImages(image, m_ilIcons[(bSmall ? 0 : 1)].Images[(int)eState + 1], bSmall);
         }
 
         /// <summary>
@@ -585,7 +566,6 @@ namespace MaChat
         {
             TabPage browserPage = null;
 
-            browserPage = null;
             if (m_tabMain.SelectedTab != null && m_tabMain.SelectedTab.Control.GetType() == typeof(WebBrowserPage))
             {
                 browserPage = m_tabMain.SelectedTab;
@@ -755,8 +735,6 @@ namespace MaChat
         {
             WebBrowserPage webBrowserP = null;
             TabPage tabPage = null;
-
-            webBrowserP = null;
 
             if (e.Element == UpdateUIElement.Title)
             {
@@ -1026,8 +1004,7 @@ namespace MaChat
 
         internal static string GetString(string strName)
         {
-            string strValue = m_resourcesText.GetString(strName);
-            return strValue;
+            return m_resourcesText.GetString(strName);
         }
 
         internal static Image GetImage(string strName)
@@ -1035,9 +1012,7 @@ namespace MaChat
             Image imageValue;
             object objTemp = null;
 
-            imageValue = null;
-            objTemp = (object)m_resourcesImages.GetObject(strName);
-            imageValue = null;
+            objTemp = m_resourcesImages.GetObject(strName);
             // Icon resources are converted to bitmaps so callers always get an Image; a missing
             // resource gives null, and GetType on it throws.
             if (objTemp.GetType() == typeof(Icon))

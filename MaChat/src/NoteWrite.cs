@@ -62,13 +62,13 @@ namespace MaChat
 
         private void OnSend(object sender, EventArgs e)
         {
-            MessageHeader m = null;
+            MessageHeader message = null;
 
             // The note text goes in the message object; Chat and Destination must be set before
             // sending, and the window closes right after the send call.
-            m = new MessageHeader(MessageType.Note);
-            m.Object = m_txtNote.Text;
-            Chat.Send(m, Destination);
+            message = new MessageHeader(MessageType.Note);
+            message.Object = m_txtNote.Text;
+            Chat.Send(message, Destination);
             this.Close();
         }
 

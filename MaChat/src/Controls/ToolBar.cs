@@ -63,7 +63,6 @@ namespace MaChat.Controls
 			int nControl;
 			Control control = null;
             int nBottom;
-			Control controlMaxBottom = null;
 
 			// The scroll bar is hidden by default and shown again only when the buttons overflow
 			// the panel's height.
@@ -96,12 +95,12 @@ namespace MaChat.Controls
 				{
 					for (nControl = 0; nControl < this.Controls.Count; nControl++)
 					{
-						controlMaxBottom = this.Controls[nControl];
+						control = this.Controls[nControl];
 
-						if (controlMaxBottom == m_scrollBar)
+						if (control == m_scrollBar)
 							continue;
 
-						controlMaxBottom.Width = controlMaxBottom.Width - m_scrollBar.Width;
+						control.Width = control.Width - m_scrollBar.Width;
 					}
 					m_scrollBar.Visible = true;
 					m_scrollBar.Minimum = 0;

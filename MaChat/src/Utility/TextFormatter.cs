@@ -10,7 +10,7 @@ using MaChat.WebBrowser;
 
 namespace MaChat.Utility
 {
-    public partial class TextFormatter
+    public class TextFormatter
     {
         #region Constructors
 

@@ -187,20 +187,20 @@ namespace MaChat.WebBrowser
         /// page and then refreshes the frames individually depending on how they are
         /// marked.
         /// </summary>
-        REFRESH_NORMAL = (int)0,
+        REFRESH_NORMAL = 0,
         /// <summary>
         /// Open a page if its most recent copy in cache has expired, according to any
         /// Expires headers included in the page. If an Expires header is missing or
         /// invalid, or if the page has no content, the page is not refreshed.
         /// </summary>
-        REFRESH_IFEXPIRED = (int)1,
+        REFRESH_IFEXPIRED = 1,
         /// <summary>
         /// Reload the top level page and all its frames.
         /// </summary>
-        REFRESH_CONTINUE = (int)2,
+        REFRESH_CONTINUE = 2,
         /// <summary>
         /// Opens the page from the cache without checking for a newer version.
         /// </summary>
-        REFRESH_COMPLETELY = (int)3
+        REFRESH_COMPLETELY = 3
     }
 }
